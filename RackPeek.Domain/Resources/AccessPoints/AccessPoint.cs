@@ -1,4 +1,3 @@
-using RackPeek.Domain.Resources.Hardware;
 
 namespace RackPeek.Domain.Resources.AccessPoints;
 

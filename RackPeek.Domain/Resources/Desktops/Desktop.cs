@@ -1,9 +1,8 @@
-using RackPeek.Domain.Resources.Hardware;
 using RackPeek.Domain.Resources.SubResources;
 
 namespace RackPeek.Domain.Resources.Desktops;
 
-public class Desktop : Hardware.Hardware, IPortResource
+public class Desktop : Hardware.Hardware, ICpuResource, IDriveResource, IGpuResource, IPortResource
 {
     public Desktop() => Kind = "Desktop";
 

@@ -2,7 +2,7 @@ using RackPeek.Domain.Resources.SubResources;
 
 namespace RackPeek.Domain.Resources.Laptops;
 
-public class Laptop : Hardware.Hardware
+public class Laptop : Hardware.Hardware, ICpuResource, IDriveResource, IGpuResource
 {
     public Laptop() => Kind = "Laptop";
 

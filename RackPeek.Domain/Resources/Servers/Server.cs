@@ -1,9 +1,8 @@
-using RackPeek.Domain.Resources.Hardware;
 using RackPeek.Domain.Resources.SubResources;
 
 namespace RackPeek.Domain.Resources.Servers;
 
-public class Server : Hardware.Hardware, IPortResource
+public class Server : Hardware.Hardware, ICpuResource, IDriveResource, IGpuResource, IPortResource
 {
     public Server() => Kind = "Server";
 

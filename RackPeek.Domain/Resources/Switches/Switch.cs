@@ -1,4 +1,3 @@
-using RackPeek.Domain.Resources.Hardware;
 using RackPeek.Domain.Resources.SubResources;
 
 namespace RackPeek.Domain.Resources.Switches;

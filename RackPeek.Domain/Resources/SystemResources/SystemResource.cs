@@ -3,7 +3,7 @@ using RackPeek.Domain.Resources.SubResources;
 namespace RackPeek.Domain.Resources.SystemResources;
 
 /// <summary>An operating system, VM or container. RunsOn names hardware or other systems.</summary>
-public class SystemResource : Resource
+public class SystemResource : Resource, IDriveResource
 {
     public SystemResource() => Kind = "System";
 
