@@ -76,6 +76,12 @@ public static class RackPeekServiceCollectionExtensions
         services.AddScoped<GetSystemServiceTreeUseCase>();
 
         // Exports, import, graphs
+        services.AddScoped<UseCases.Hosts.HostsFileExportUseCase>();
+        services.AddScoped<UseCases.SSH.SshConfigExportUseCase>();
+        services.AddScoped<UseCases.Ansible.AnsibleInventoryUseCase>();
+        services.AddScoped<Api.UpsertInventoryUseCase>();
+        services.AddScoped<Graph.UseCases.BuildPhysicalTopologyUseCase>();
+        services.AddScoped<Graph.UseCases.BuildLogicalGraphUseCase>();
 
         // Git
         services.AddSingleton<Git.IGitRepository>(new Git.GitRepository(configPath));

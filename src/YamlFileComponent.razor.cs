@@ -107,6 +107,8 @@ public partial class YamlFileComponent : ComponentBase
         // Deletion writes an empty file rather than removing it; ExistsAsync can still report it
         // as present on the next load.
         await FileStore.WriteAllTextAsync(Path, "");
+        await Resources.LoadAsync();
+        _currentText = "";
         if (OnDeleted.HasDelegate) await OnDeleted.InvokeAsync(Path);
     }
 
@@ -141,7 +143,7 @@ public partial class YamlFileComponent : ComponentBase
                             ["Desktop"] = typeof(Desktop),
                             ["Laptop"] = typeof(Laptop),
                             ["AccessPoint"] = typeof(AccessPoint),
-                            ["Ups"] = typeof(Ups),
+                            ["Ups"] = typeof(RackPeek.Domain.Resources.UpsUnits.Ups),
                             ["System"] = typeof(SystemResource),
                             ["Service"] = typeof(Service)
                         });

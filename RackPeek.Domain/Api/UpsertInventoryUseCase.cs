@@ -3,8 +3,8 @@ using RackPeek.Domain.Persistence;
 using RackPeek.Domain.Persistence.Yaml;
 using RackPeek.Domain.Resources;
 using RackPeek.Domain.Resources.Connections;
-using YamlDotNet.Core;
 using YamlDotNet.RepresentationModel;
+using YamlDotNet.Serialization;
 
 namespace RackPeek.Domain.Api;
 
@@ -135,7 +135,7 @@ public class UpsertInventoryUseCase(IResourceCollection resources)
 
     /// <summary>The existing resource with the imported keys laid over it, nested mappings key by key.</summary>
     private static Resource Merge(Resource existing, YamlMappingNode? importedNode,
-        YamlDotNet.Serialization.ISerializer serializer, YamlDotNet.Serialization.IDeserializer deserializer)
+        ISerializer serializer, IDeserializer deserializer)
     {
         var stream = new YamlStream();
         stream.Load(new StringReader(serializer.Serialize(existing)));

@@ -18,4 +18,9 @@ public abstract class Resource
     public Dictionary<string, string> Labels { get; set; } = new();
 
     public string? Notes { get; set; }
+
+    private static readonly string[] HardwareKinds = ["Server", "Switch", "Firewall", "Router", "Desktop", "Laptop", "AccessPoint", "Ups"];
+
+    /// <summary>Whether a kind string names a hardware kind, ignoring case ("server", "Ups", ...).</summary>
+    public static bool IsHardware(string? kind) => HardwareKinds.Contains(kind, StringComparer.OrdinalIgnoreCase);
 }

@@ -6,7 +6,6 @@ using RackPeek.Domain.UseCases.Cpus;
 using RackPeek.Domain.UseCases.Drives;
 using RackPeek.Domain.UseCases.Gpus;
 using Shared.Rcl.Modals;
-using Shared.Rcl.Tags;
 using Shared.Rcl.Components;
 
 namespace Shared.Rcl.Desktops;

@@ -14,6 +14,7 @@ namespace Shared.Rcl.Hardware;
 /// Routable page that lists every hardware item grouped by kind, with its systems and their
 /// services as a nested tree of links.
 /// </summary>
+[Route("/")]
 [Route("/hardware/tree")]
 public class HardwareTreePage : ComponentBase
 {

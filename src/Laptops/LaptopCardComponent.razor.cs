@@ -1,7 +1,5 @@
 using RackPeek.Domain.Resources.Labels;
 using RackPeek.Domain.Resources.Laptops;
-using RackPeek.Domain.Resources.Owners;
-using RackPeek.Domain.Resources.Tags;
 using RackPeek.Domain.Resources.SubResources;
 using RackPeek.Domain.UseCases;
 using RackPeek.Domain.UseCases.Drives;

@@ -43,8 +43,8 @@ public class LaptopsListPage : ComponentBase
     }
 
     /// <summary>
-    /// The result is discarded, so this refreshes only through whatever side effects the use case
-    /// has; the list component holds its own data.
+    /// The result is discarded; the list refreshes because this page re-renders after the
+    /// callback and the list component then reads its items again.
     /// </summary>
     private async Task Reload(string name) => await GetAllUseCase.ExecuteAsync();
 

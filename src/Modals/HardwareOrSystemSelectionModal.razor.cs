@@ -36,7 +36,7 @@ public partial class HardwareOrSystemSelectionModal: ComponentBase
         if (!IsOpen)
             return;
 
-        var hardware = (await Repo.GetAllOfTypeAsync<Hardware>())
+        var hardware = (await Repo.GetAllOfTypeAsync<RackPeek.Domain.Resources.Hardware.Hardware>())
             .Select(h => SelectionItem.Hardware(
                 h.Name,
                 h.Kind))

@@ -10,6 +10,7 @@ using System.Linq.Expressions;
 
 namespace Shared.Rcl.Modals
 {
+    using Hardware = RackPeek.Domain.Resources.Hardware.Hardware;
     /// <summary>
     /// Dialog that lets the user pick one hardware item by name, grouped by kind; renders nothing
     /// while IsOpen is false and reports the choice through OnAccept.

@@ -1,7 +1,6 @@
 using RackPeek.Domain.UseCases;
 using RackPeek.Domain.Resources.Routers;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using Shared.Rcl.Modals;
 using System;

@@ -16,6 +16,8 @@ public class Ram
 
 public class Drive
 {
+    public static readonly string[] ValidDriveTypes = ["hdd", "ssd", "nvme", "sata", "sas", "usb", "sdcard"];
+
     public string? Type { get; set; }
     /// <summary>Size in GB.</summary>
     public int? Size { get; set; }

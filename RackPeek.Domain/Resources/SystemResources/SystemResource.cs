@@ -7,6 +7,8 @@ public class SystemResource : Resource, IDriveResource
 {
     public SystemResource() => Kind = "System";
 
+    public static readonly string[] ValidSystemTypes = ["baremetal", "hypervisor", "vm", "container", "embedded", "cloud", "other"];
+
     public string? Type { get; set; }
     public string? Os { get; set; }
     public int? Cores { get; set; }
