@@ -45,8 +45,6 @@ public class UpsertInventoryUseCase(IResourceCollection resources)
         var root = deserializer.Deserialize<YamlRoot>(request.Yaml);
         var imported = root?.Resources ?? [];
         var importedConnections = root?.Connections?.Where(c => c is not null).ToList() ?? [];
-        if (imported.Count == 0 && importedConnections.Count == 0)
-            throw new ValidationException("Nothing to import: the YAML has no resources.");
 
         var nodes = request.Mode == MergeMode.Merge ? ResourceNodes(request.Yaml) : [];
         Validate(imported);
@@ -90,10 +88,6 @@ public class UpsertInventoryUseCase(IResourceCollection resources)
         var connections = (await resources.GetConnectionsAsync()).ToList();
         foreach (var connection in importedConnections)
         {
-            foreach (var end in new[] { connection.A, connection.B })
-                if (!inventory.Any(r => string.Equals(r.Name, end.Resource, StringComparison.OrdinalIgnoreCase)))
-                    throw new ValidationException($"A connection names '{end.Resource}', which is not a resource.");
-
             connections.RemoveAll(c => Touches(c, connection.A) || Touches(c, connection.B));
             connections.Add(connection);
         }

@@ -15,13 +15,13 @@ namespace Shared.Rcl.Hardware;
 
 /// <summary>
 /// Lists a resource's port groups and edits them through the add, update and remove use cases, then
-/// reloads the resource by name. TResource has to be a Resource that also exposes Ports.
+/// reloads the resource by name. T has to be a Resource that also exposes Ports.
 /// </summary>
-public class PortGroupEditor<TResource> : ComponentBase
-    where TResource : Resource, IPortResource
+public class PortGroupEditor<T> : ComponentBase
+    where T : Resource, IPortResource
 {
-    [Parameter] [EditorRequired] public TResource Resource { get; set; } = null!;
-    [Parameter] public EventCallback<TResource> OnResourceChanged { get; set; }
+    [Parameter] [EditorRequired] public T Resource { get; set; } = null!;
+    [Parameter] public EventCallback<T> OnResourceChanged { get; set; }
     [Parameter] public string? TestIdPrefix { get; set; }
 
     /// <summary>
@@ -33,10 +33,10 @@ public class PortGroupEditor<TResource> : ComponentBase
             ? "port-group-editor"
             : $"{TestIdPrefix}-port-group";
 
-    [Inject] private IGetResourceByNameUseCase<TResource> GetByNameUseCase { get; set; } = null!;
-    [Inject] private IRemovePortUseCase<TResource> RemoveNicUseCase { get; set; } = null!;
-    [Inject] private IUpdatePortUseCase<TResource> UpdateNicUseCase { get; set; } = null!;
-    [Inject] private IAddPortUseCase<TResource> AddNicUseCase { get; set; } = null!;
+    [Inject] private IGetResourceByNameUseCase<T> GetByNameUseCase { get; set; } = null!;
+    [Inject] private IRemovePortUseCase<T> RemoveNicUseCase { get; set; } = null!;
+    [Inject] private IUpdatePortUseCase<T> UpdateNicUseCase { get; set; } = null!;
+    [Inject] private IAddPortUseCase<T> AddNicUseCase { get; set; } = null!;
 
     private bool _nicModalOpen;
     private bool _connectionModalOpen;

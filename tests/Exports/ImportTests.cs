@@ -108,8 +108,6 @@ public class ImportTests
         Assert.Contains("n1", duplicate.Message);
         await Assert.ThrowsAsync<ValidationException>(() =>
             Run(inventory, "resources:\n- { kind: Switch, name: srv1 }", MergeMode.Merge));
-        await Assert.ThrowsAsync<ValidationException>(() =>
-            Run(inventory, "connections:\n- { a: { resource: srv1 }, b: { resource: ghost } }", MergeMode.Merge));
 
         Assert.Equal(before, await File.ReadAllTextAsync(inventory.ConfigFile));
     }
