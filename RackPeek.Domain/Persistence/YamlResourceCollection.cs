@@ -131,6 +131,10 @@ public class YamlResourceCollection(string filePath) : IResourceCollection
     {
         _resources.Remove(Get(name));
         _connections.RemoveAll(c => IsOn(c.A, name) || IsOn(c.B, name));
+        // What ran on it is detached, as the delete dialogs say.
+        foreach (var other in _resources)
+            (other switch { SystemResource s => s.RunsOn, Service s => s.RunsOn, _ => null })
+                ?.RemoveAll(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
     });
 
     public Task RenameAsync(string oldName, string newName) => ChangeAsync(() =>

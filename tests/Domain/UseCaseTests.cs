@@ -61,6 +61,7 @@ public class UseCaseTests : IDisposable
         await Get<IDeleteResourceUseCase<Server>>().ExecuteAsync("host1");
         Assert.Equal(["host2"], (await Get<IGetAllResourcesByKindUseCase<Server>>().ExecuteAsync()).Select(s => s.Name));
         Assert.Empty(await _inventory.Store.GetConnectionsAsync());
+        Assert.Empty((await Get<IGetResourceByNameUseCase<SystemResource>>().ExecuteAsync("vm1"))!.RunsOn);
     }
 
     [Fact]
@@ -168,6 +169,9 @@ public class UseCaseTests : IDisposable
         await Get<UpdateRouterUseCase>().ExecuteAsync("r1", "ER-4", null, true, "edge");
         await Get<UpdateUpsUseCase>().ExecuteAsync("ups", "SMT", 1500, null);
         await Get<UpdateLaptopUseCase>().ExecuteAsync("lap", "X1", 16, null, null);
+        await Get<IAddResourceUseCase<Desktop>>().ExecuteAsync("desk");
+        await Get<UpdateDesktopUseCase>().ExecuteAsync("desk", null, 32, 3600, null);
+        await Get<UpdateDesktopUseCase>().ExecuteAsync("desk", null, 0, 0, null); // the cards' Clear RAM
         await Get<UpdateSystemUseCase>().ExecuteAsync("vm1", "vm", "debian", 4, 8, "10.0.0.5", null, null);
         await Get<UpdateServiceUseCase>().ExecuteAsync("web", null, 443, "https", null, null, "notes");
 
@@ -181,6 +185,7 @@ public class UseCaseTests : IDisposable
         Assert.Equal(1500, (await Get<IGetResourceByNameUseCase<Ups>>().ExecuteAsync("ups"))!.Va);
         var laptop = (await Get<IGetResourceByNameUseCase<Laptop>>().ExecuteAsync("lap"))!;
         Assert.Equal(("X1", 16d, null), (laptop.Model, laptop.Ram!.Size!.Value, laptop.Ram.Mts));
+        Assert.Null((await Get<IGetResourceByNameUseCase<Desktop>>().ExecuteAsync("desk"))!.Ram);
         var vm = (await Get<IGetResourceByNameUseCase<SystemResource>>().ExecuteAsync("vm1"))!;
         Assert.Equal(("debian", 4, 8d, "10.0.0.5", "srv1"), (vm.Os, vm.Cores!.Value, vm.Ram!.Value, vm.Ip, Assert.Single(vm.RunsOn)));
         var web = (await Get<IGetResourceByNameUseCase<Service>>().ExecuteAsync("web"))!;

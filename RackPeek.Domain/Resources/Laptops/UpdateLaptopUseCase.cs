@@ -11,7 +11,8 @@ public class UpdateLaptopUseCase(IResourceCollection resources) : ResourceChange
         ChangeAsync(name, r =>
         {
             r.Model = model ?? r.Model;
-            if (ramSize is not null || ramMts is not null)
+            if (ramSize == 0 && ramMts == 0) r.Ram = null; // the cards' Clear RAM sends 0 and 0
+            else if (ramSize is not null || ramMts is not null)
             {
                 r.Ram ??= new Ram();
                 r.Ram.Size = ramSize ?? r.Ram.Size;

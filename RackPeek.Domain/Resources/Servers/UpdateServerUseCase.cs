@@ -10,7 +10,8 @@ public class UpdateServerUseCase(IResourceCollection resources) : ResourceChange
     public Task ExecuteAsync(string name, double? ram = null, int? ramMts = null, bool? ipmi = null, string? notes = null) =>
         ChangeAsync(name, s =>
         {
-            if (ram is not null || ramMts is not null)
+            if (ram == 0 && ramMts == 0) s.Ram = null; // the cards' Clear RAM sends 0 and 0
+            else if (ram is not null || ramMts is not null)
             {
                 s.Ram ??= new Ram();
                 s.Ram.Size = ram ?? s.Ram.Size;
