@@ -133,8 +133,7 @@ public class YamlResourceCollection(string filePath) : IResourceCollection
         _connections.RemoveAll(c => IsOn(c.A, name) || IsOn(c.B, name));
         // What ran on it is detached, as the delete dialogs say.
         foreach (var other in _resources)
-            (other switch { SystemResource s => s.RunsOn, Service s => s.RunsOn, _ => null })
-                ?.RemoveAll(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
+            RunsOn(other)?.RemoveAll(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
     });
 
     public Task RenameAsync(string oldName, string newName) => ChangeAsync(() =>
@@ -146,12 +145,7 @@ public class YamlResourceCollection(string filePath) : IResourceCollection
 
         foreach (var other in _resources)
         {
-            var runsOn = other switch
-            {
-                SystemResource system => system.RunsOn,
-                Service service => service.RunsOn,
-                _ => null
-            };
+            var runsOn = RunsOn(other);
             if (runsOn is null) continue;
             for (var i = 0; i < runsOn.Count; i++)
                 if (string.Equals(runsOn[i], previous, StringComparison.OrdinalIgnoreCase))
@@ -171,6 +165,13 @@ public class YamlResourceCollection(string filePath) : IResourceCollection
         _resources = resources.ToList();
         _connections = connections.ToList();
     });
+
+    private static List<string>? RunsOn(Resource resource) => resource switch
+    {
+        SystemResource system => system.RunsOn,
+        Service service => service.RunsOn,
+        _ => null
+    };
 
     private static bool IsOn(PortReference port, string name) =>
         string.Equals(port.Resource, name, StringComparison.OrdinalIgnoreCase);
