@@ -30,8 +30,9 @@ var app = builder.Build();
 
 using (var scope = app.Services.CreateScope())
 {
-    await scope.ServiceProvider.GetRequiredService<InitRepoUseCase>().ExecuteAsync();
+    // Loading first writes a missing inventory file, so the repository's first commit holds it.
     await scope.ServiceProvider.GetRequiredService<IResourceCollection>().LoadAsync();
+    await scope.ServiceProvider.GetRequiredService<InitRepoUseCase>().ExecuteAsync();
 }
 
 app.UseStaticFiles();

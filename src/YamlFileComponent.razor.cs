@@ -209,7 +209,7 @@ public partial class YamlFileComponent : ComponentBase
     private static YamlEditError BuildEditError(Exception ex, string yaml)
     {
         // YamlDotNet can wrap the parser error in other exceptions, so the chain is searched for
-        // the one that carries a position.
+        // the innermost YamlException: the parser's own message and position.
         var yamlEx = FindYamlException(ex);
         if (yamlEx is not null)
         {
@@ -227,13 +227,14 @@ public partial class YamlFileComponent : ComponentBase
 
     private static YamlException? FindYamlException(Exception? ex)
     {
+        YamlException? innermost = null;
         while (ex is not null)
         {
-            if (ex is YamlException yaml) return yaml;
+            if (ex is YamlException yaml) innermost = yaml;
             ex = ex.InnerException;
         }
 
-        return null;
+        return innermost;
     }
 
     /// <summary>

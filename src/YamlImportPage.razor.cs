@@ -135,15 +135,16 @@ public partial class YamlImportPage : ComponentBase
 
     private static YamlException? FindYamlException(Exception ex)
     {
-        // Walks the InnerException chain because the use case may wrap the parser error; the first
-        // YamlException found wins, outermost first.
+        // Walks the InnerException chain because the use case may wrap the parser error; the last
+        // YamlException found wins, innermost, so the parser's own message and position are shown.
+        YamlException? innermost = null;
         while (ex != null!)
         {
             if (ex is YamlException ye)
-                return ye;
+                innermost = ye;
             ex = ex.InnerException!;
         }
-        return null;
+        return innermost;
     }
 
     private static string FirstLine(string message)

@@ -9,7 +9,7 @@ namespace RackPeek.Domain.Persistence;
 /// </summary>
 public interface IResourceCollection
 {
-    /// <summary>Re-reads the file; a missing file is an empty inventory.</summary>
+    /// <summary>Re-reads the file; a missing file is an empty inventory, and is written as one.</summary>
     Task LoadAsync();
 
     Task<IReadOnlyList<T>> GetAllOfTypeAsync<T>();

@@ -16,10 +16,15 @@ public class YamlResourceCollection(string filePath) : IResourceCollection
     private List<Connection> _connections = [];
     private bool _loaded;
 
+    /// <summary>Reads the file; a missing one is written as the empty inventory, so it can be opened for editing.</summary>
     public async Task LoadAsync()
     {
         await _lock.WaitAsync();
-        try { await LoadCoreAsync(); }
+        try
+        {
+            await LoadCoreAsync();
+            if (!File.Exists(filePath)) await SaveCoreAsync();
+        }
         finally { _lock.Release(); }
     }
 

@@ -2,8 +2,10 @@ using Bunit;
 using RackPeek.Domain.Resources.Connections;
 using RackPeek.Domain.Resources.Routers;
 using RackPeek.Domain.Resources.Servers;
+using RackPeek.Domain.Resources.Services;
 using RackPeek.Domain.Resources.SubResources;
 using RackPeek.Domain.Resources.Switches;
+using RackPeek.Domain.Resources.SystemResources;
 using Shared.Rcl.Components;
 using Shared.Rcl.Components.Graphs;
 using Shared.Rcl.Connections;
@@ -62,6 +64,35 @@ public class EditorTests : ComponentTestBase
     }
 
     [Fact]
+    public void Tag_page_lists_what_carries_the_tag_linking_each_kind_to_its_page_and_the_list_counts_it()
+    {
+        Add(new Server { Name = "srv", Tags = ["prod"] }, new SystemResource { Name = "vm", Tags = ["prod"] },
+            new Service { Name = "web", Tags = ["prod"] }, new Switch { Name = "sw", Tags = ["lab"] });
+
+        var page = Render<TagPage>(p => p.Add(x => x.TagName, "prod"));
+        page.WaitForAssertion(() => Assert.Equal(["resources/hardware/srv", "resources/systems/vm", "resources/services/web"],
+            page.FindAll("a").Select(a => a.GetAttribute("href"))));
+
+        var list = Render<TagListComponent>();
+        list.WaitForAssertion(() => Assert.Equal("└─ prod (3)", list.Find("a[href='tags/prod']").TextContent));
+    }
+
+    [Fact]
+    public void Label_page_lists_the_values_sorts_numbers_as_numbers_and_filters()
+    {
+        Add(new Server { Name = "a", Labels = { ["rack"] = "10" } }, new Server { Name = "b", Labels = { ["rack"] = "9" } },
+            new Switch { Name = "c", Labels = { ["rack"] = "lab" } }, new Server { Name = "d" });
+        var page = Render<LabelPage>(p => p.Add(x => x.LabelName, "rack"));
+        string[] Links() => page.FindAll("a").Select(a => a.GetAttribute("href")!).ToArray();
+
+        page.WaitForAssertion(() => Assert.Equal(["resources/hardware/b", "resources/hardware/a", "resources/hardware/c"], Links()));
+        page.Find("button").Click();
+        Assert.Equal(["resources/hardware/c", "resources/hardware/a", "resources/hardware/b"], Links());
+        page.Find("input").Change("LA");
+        Assert.Equal(["resources/hardware/c"], Links());
+    }
+
+    [Fact]
     public async Task Connection_dialog_links_two_ports_with_a_label()
     {
         Add(new Server { Name = "srv", Ports = [new Port { Type = "rj45", Speed = 1, Count = 2 }] },
@@ -83,6 +114,26 @@ public class EditorTests : ComponentTestBase
         Assert.Equal(("srv", 0, 1), (link.A.Resource, link.A.PortGroup, link.A.PortIndex));
         Assert.Equal(("sw", 0, 3), (link.B.Resource, link.B.PortGroup, link.B.PortIndex));
         Assert.Equal("uplink", link.Label);
+    }
+
+    [Fact]
+    public async Task Connection_dialog_stores_a_port_linked_to_itself()
+    {
+        Add(new Server { Name = "srv", Ports = [new Port { Type = "rj45", Speed = 1, Count = 2 }] });
+        var closed = false;
+        var cut = Render<PortConnectionModal>(p => p
+            .Add(x => x.IsOpen, true)
+            .Add(x => x.IsOpenChanged, open => closed = !open)
+            .Add(x => x.SeedPort, new PortReference { Resource = "srv", PortGroup = 0, PortIndex = 1 }));
+
+        await Change(cut, "connection-modal-resource-b", "0");
+        await Change(cut, "connection-modal-group-b", "0");
+        await Change(cut, "connection-modal-port-b", "1");
+        await Click(cut, "connection-modal-submit");
+
+        cut.WaitForAssertion(() => Assert.True(closed));
+        var link = Assert.Single(await Store.GetConnectionsAsync());
+        Assert.True(link.A.SamePort(link.B));
     }
 
     [Fact]

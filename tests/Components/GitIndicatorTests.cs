@@ -8,7 +8,7 @@ namespace RackPeek.Tests.Components;
 public class GitIndicatorTests : ComponentTestBase
 {
     [Fact]
-    public async Task Add_Remote_opens_the_remote_url_box()
+    public async Task Add_Remote_takes_the_url_as_it_is_typed_and_adds_it_with_one_click()
     {
         Assert.Null(await Services.GetRequiredService<InitRepoUseCase>().ExecuteAsync());
         var cut = Render<GitStatusIndicator>();
@@ -16,5 +16,11 @@ public class GitIndicatorTests : ComponentTestBase
 
         await cut.InvokeAsync(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Add Remote").ClickAsync(new()));
         cut.WaitForAssertion(() => Assert.NotNull(cut.Find("input[type=text]")));
+
+        var remote = Path.Combine(BaseDirectory, "remote.git");
+        LibGit2Sharp.Repository.Init(remote, isBare: true);
+        await cut.InvokeAsync(() => cut.Find("input[type=text]").InputAsync(remote));
+        await cut.InvokeAsync(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Add").ClickAsync(new()));
+        cut.WaitForAssertion(() => Assert.Contains("Sync", cut.Markup));
     }
 }

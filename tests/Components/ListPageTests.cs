@@ -8,12 +8,14 @@ using RackPeek.Domain.Resources.Firewalls;
 using RackPeek.Domain.Resources.Laptops;
 using RackPeek.Domain.Resources.Routers;
 using RackPeek.Domain.Resources.Servers;
+using RackPeek.Domain.Resources.Services;
 using RackPeek.Domain.Resources.Switches;
 using RackPeek.Domain.Resources.SystemResources;
 using RackPeek.Domain.Resources.UpsUnits;
 using Shared.Rcl.AccessPoints;
 using Shared.Rcl.Desktops;
 using Shared.Rcl.Firewalls;
+using Shared.Rcl.Hardware;
 using Shared.Rcl.Laptops;
 using Shared.Rcl.Routers;
 using Shared.Rcl.Servers;
@@ -71,5 +73,18 @@ public class ListPageTests : ComponentTestBase
         var resource = (Resource)Activator.CreateInstance(kind)!;
         resource.Name = name;
         return resource;
+    }
+
+    [Fact]
+    public void Hardware_tree_groups_hardware_by_kind_with_its_systems_and_their_services()
+    {
+        Add(new Server { Name = "pve1" }, new Switch { Name = "sw1" },
+            new SystemResource { Name = "vm1", RunsOn = ["pve1"] }, new Service { Name = "web", RunsOn = ["vm1"] });
+
+        var cut = Render<HardwareTreePage>();
+
+        cut.WaitForElement("[data-testid=hardware-group-Server] [data-testid=hardware-item-pve1] [data-testid=system-item-vm1] [data-testid=service-item-web]");
+        Assert.Equal(["Server", "Switch"], cut.FindAll("[data-testid^=hardware-group-title-]").Select(t => t.TextContent));
+        Assert.Empty(cut.FindAll("[data-testid=hardware-item-sw1] [data-testid^=system-item-]"));
     }
 }

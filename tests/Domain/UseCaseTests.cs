@@ -160,20 +160,16 @@ public class UseCaseTests : IDisposable
     {
         await SeedAsync();
         await Get<IAddResourceUseCase<Laptop>>().ExecuteAsync("lap");
-        await Get<IAddResourceUseCase<Ups>>().ExecuteAsync("ups");
         await Get<IAddResourceUseCase<Router>>().ExecuteAsync("r1");
 
         await Get<UpdateServerUseCase>().ExecuteAsync("srv1", ram: 64, ramMts: 3200, ipmi: true, notes: "n");
         await Get<UpdateServerUseCase>().ExecuteAsync("srv1", ram: null, ramMts: null, ipmi: null, notes: null);
         await Get<UpdateSwitchUseCase>().ExecuteAsync("sw1", "USW", true, false, null);
         await Get<UpdateRouterUseCase>().ExecuteAsync("r1", "ER-4", null, true, "edge");
-        await Get<UpdateUpsUseCase>().ExecuteAsync("ups", "SMT", 1500, null);
         await Get<UpdateLaptopUseCase>().ExecuteAsync("lap", "X1", 16, null, null);
         await Get<IAddResourceUseCase<Desktop>>().ExecuteAsync("desk");
         await Get<UpdateDesktopUseCase>().ExecuteAsync("desk", null, 32, 3600, null);
         await Get<UpdateDesktopUseCase>().ExecuteAsync("desk", null, 0, 0, null); // the cards' Clear RAM
-        await Get<UpdateSystemUseCase>().ExecuteAsync("vm1", "vm", "debian", 4, 8, "10.0.0.5", null, null);
-        await Get<UpdateServiceUseCase>().ExecuteAsync("web", null, 443, "https", null, null, "notes");
 
         await _inventory.Store.LoadAsync();
         var server = (await Get<IGetResourceByNameUseCase<Server>>().ExecuteAsync("srv1"))!;
@@ -182,14 +178,31 @@ public class UseCaseTests : IDisposable
         Assert.Equal(("USW", true, false), (sw.Model, sw.Managed!.Value, sw.Poe!.Value));
         var router = (await Get<IGetResourceByNameUseCase<Router>>().ExecuteAsync("r1"))!;
         Assert.Equal(("ER-4", null, true, "edge"), (router.Model, router.Managed, router.Poe!.Value, router.Notes));
-        Assert.Equal(1500, (await Get<IGetResourceByNameUseCase<Ups>>().ExecuteAsync("ups"))!.Va);
         var laptop = (await Get<IGetResourceByNameUseCase<Laptop>>().ExecuteAsync("lap"))!;
         Assert.Equal(("X1", 16d, null), (laptop.Model, laptop.Ram!.Size!.Value, laptop.Ram.Mts));
         Assert.Null((await Get<IGetResourceByNameUseCase<Desktop>>().ExecuteAsync("desk"))!.Ram);
+    }
+
+    [Fact]
+    public async Task System_service_and_ups_updates_set_every_field_so_an_emptied_number_is_cleared()
+    {
+        await SeedAsync();
+        await Get<IAddResourceUseCase<Ups>>().ExecuteAsync("ups");
+        await Get<UpdateUpsUseCase>().ExecuteAsync("ups", "SMT", 900, null);
+        await Get<UpdateSystemUseCase>().ExecuteAsync("vm1", "vm", "debian", 4, 8, "10.0.0.5", ["srv1"], null);
+        await Get<UpdateServiceUseCase>().ExecuteAsync("web", "10.0.0.5", 8443, "https", null, ["vm1"], "notes");
+
+        await Get<UpdateUpsUseCase>().ExecuteAsync("ups", "SMT", null, null);
+        await Get<UpdateSystemUseCase>().ExecuteAsync("vm1", "vm", "debian", null, null, "10.0.0.5", ["srv1"], null);
+        await Get<UpdateServiceUseCase>().ExecuteAsync("web", "10.0.0.5", null, "https", null, ["vm1"], "notes");
+
+        await _inventory.Store.LoadAsync();
+        var ups = (await Get<IGetResourceByNameUseCase<Ups>>().ExecuteAsync("ups"))!;
+        Assert.Equal(("SMT", null), (ups.Model, ups.Va));
         var vm = (await Get<IGetResourceByNameUseCase<SystemResource>>().ExecuteAsync("vm1"))!;
-        Assert.Equal(("debian", 4, 8d, "10.0.0.5", "srv1"), (vm.Os, vm.Cores!.Value, vm.Ram!.Value, vm.Ip, Assert.Single(vm.RunsOn)));
+        Assert.Equal(("debian", null, null, "10.0.0.5", "srv1"), (vm.Os, vm.Cores, vm.Ram, vm.Ip, Assert.Single(vm.RunsOn)));
         var web = (await Get<IGetResourceByNameUseCase<Service>>().ExecuteAsync("web"))!;
-        Assert.Equal((443, "https", "vm1"), (web.Network!.Port!.Value, web.Network.Protocol, Assert.Single(web.RunsOn)));
+        Assert.Equal((null, "https", "vm1"), (web.Network!.Port, web.Network.Protocol, Assert.Single(web.RunsOn)));
     }
 
     [Fact]

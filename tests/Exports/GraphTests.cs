@@ -1,3 +1,4 @@
+using Bunit;
 using RackPeek.Domain.Graph;
 using RackPeek.Domain.Graph.Serialisers;
 using RackPeek.Domain.Graph.UseCases;
@@ -7,6 +8,7 @@ using RackPeek.Domain.Resources.Servers;
 using RackPeek.Domain.Resources.Services;
 using RackPeek.Domain.Resources.Switches;
 using RackPeek.Domain.Resources.SystemResources;
+using Shared.Rcl.Visualise;
 
 namespace RackPeek.Tests.Exports;
 
@@ -62,5 +64,25 @@ public class GraphTests
 
             """.ReplaceLineEndings("\n"), new MermaidSerialiser().Serialise(graph, "LR").ReplaceLineEndings("\n"));
         Assert.Throws<ArgumentException>(() => new MermaidSerialiser().Serialise(new ResourceGraph(), "TD; x"));
+    }
+
+    [Fact]
+    public async Task Visualise_page_hands_both_views_to_the_diagram_and_saves_the_mermaid_source()
+    {
+        using var inventory = await Inventory();
+        using var ctx = new BunitContext();
+        ctx.Services.AddFallbackServiceProvider(inventory.Services);
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        string LastRendered() => (string)ctx.JSInterop.Invocations["rackpeekGraph.render"].Last().Arguments[1]!;
+
+        var page = ctx.Render<VisualisePage>();
+        page.WaitForAssertion(() => Assert.Contains("n0 -->|\"uplink\"| n1", LastRendered()));
+        Assert.Contains("pve1", LastRendered());
+
+        page.Render(p => p.Add(x => x.View, "logical"));
+        page.WaitForAssertion(() => Assert.Contains("C# app", LastRendered()));
+        page.Find("[data-testid=visualise-export-source]").Click();
+        var download = Assert.Single(ctx.JSInterop.Invocations["rackpeekGraph.downloadText"]);
+        Assert.Equal((LastRendered(), "rackpeek-logical.mmd"), ((string)download.Arguments[0]!, (string)download.Arguments[1]!));
     }
 }

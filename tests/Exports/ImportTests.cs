@@ -113,12 +113,16 @@ public class ImportTests
     }
 
     [Fact]
-    public async Task Import_page_previews_then_applies()
+    public async Task Import_page_points_at_the_parser_error_line_then_previews_and_applies()
     {
         using var inventory = await Inventory();
         using var ctx = new BunitContext();
         ctx.Services.AddFallbackServiceProvider(inventory.Services);
         var page = ctx.Render<YamlImportPage>();
+
+        page.Find("textarea").Input("resources:\n  - kind: Server\n    name: bad\n      model: x\n");
+        page.WaitForAssertion(() => Assert.Contains("Line 4", page.Find("[data-testid=yaml-import-error]").TextContent));
+        Assert.Contains("invalid mapping", page.Find("[data-testid=yaml-import-error]").TextContent);
 
         page.Find("textarea").Input(Import);
         page.WaitForAssertion(() => Assert.Contains("1 added", page.Markup));

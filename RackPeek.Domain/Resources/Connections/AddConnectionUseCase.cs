@@ -12,7 +12,6 @@ public class AddConnectionUseCase(IResourceCollection resources) : IAddConnectio
 {
     public async Task ExecuteAsync(PortReference portA, PortReference portB, string? label)
     {
-        if (portA.SamePort(portB)) throw new ArgumentException("A port cannot be linked to itself.");
         await resources.RemoveConnectionsAsync(c =>
             c.A.SamePort(portA) || c.B.SamePort(portA) || c.A.SamePort(portB) || c.B.SamePort(portB));
         await resources.AddConnectionAsync(new Connection

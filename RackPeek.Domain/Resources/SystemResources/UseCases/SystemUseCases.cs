@@ -5,20 +5,20 @@ using RackPeek.Domain.UseCases;
 
 namespace RackPeek.Domain.Resources.SystemResources.UseCases;
 
-/// <summary>A null argument leaves its field as it is.</summary>
+/// <summary>Sets every field to what it is given; its callers pass the stored value for a field that stays.</summary>
 public class UpdateSystemUseCase(IResourceCollection resources) : ResourceChange<SystemResource>(resources)
 {
     public Task ExecuteAsync(string name, string? type = null, string? os = null, int? cores = null, double? ram = null,
         string? ip = null, List<string>? runsOn = null, string? notes = null) =>
         ChangeAsync(name, s =>
         {
-            s.Type = type ?? s.Type;
-            s.Os = os ?? s.Os;
-            s.Cores = cores ?? s.Cores;
-            s.Ram = ram ?? s.Ram;
-            s.Ip = ip ?? s.Ip;
-            s.RunsOn = runsOn?.ToList() ?? s.RunsOn;
-            s.Notes = notes ?? s.Notes;
+            s.Type = type;
+            s.Os = os;
+            s.Cores = cores;
+            s.Ram = ram;
+            s.Ip = ip;
+            s.RunsOn = runsOn?.ToList() ?? [];
+            s.Notes = notes;
         });
 }
 
