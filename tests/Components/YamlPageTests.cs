@@ -25,6 +25,7 @@ public class YamlPageTests : ComponentTestBase
             Assert.Equal(written, ((Blob)repo.Head.Tip["config.yaml"].Target).GetContentText());
 
         var cut = Render<YamlFilePage>();
+        cut.WaitForAssertion(() => Assert.Equal(written.Trim(), cut.Find("pre").TextContent.Trim()));
         await ClickButton(cut, "Edit");
         Assert.Equal(written, cut.Find("textarea").GetAttribute("value"));
     }
