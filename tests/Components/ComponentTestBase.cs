@@ -46,6 +46,10 @@ public abstract class ComponentTestBase : BunitContext
     protected static Task Click<TComponent>(IRenderedComponent<TComponent> cut, string id) where TComponent : IComponent =>
         cut.InvokeAsync(() => cut.Find(Selector(id)).ClickAsync(new MouseEventArgs()));
 
+    /// <summary>Clicks the one button whose text is this.</summary>
+    protected static Task ClickButton<TComponent>(IRenderedComponent<TComponent> cut, string text) where TComponent : IComponent =>
+        cut.InvokeAsync(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == text).ClickAsync(new MouseEventArgs()));
+
     protected static Task Change<TComponent, TValue>(IRenderedComponent<TComponent> cut, string id, TValue value) where TComponent : IComponent =>
         cut.InvokeAsync(() => cut.Find(Selector(id)).ChangeAsync(value));
 

@@ -14,13 +14,13 @@ public class GitIndicatorTests : ComponentTestBase
         var cut = Render<GitStatusIndicator>();
         cut.WaitForAssertion(() => Assert.Contains("Saved", cut.Markup));
 
-        await cut.InvokeAsync(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Add Remote").ClickAsync(new()));
+        await ClickButton(cut, "Add Remote");
         cut.WaitForAssertion(() => Assert.NotNull(cut.Find("input[type=text]")));
 
         var remote = Path.Combine(BaseDirectory, "remote.git");
         LibGit2Sharp.Repository.Init(remote, isBare: true);
         await cut.InvokeAsync(() => cut.Find("input[type=text]").InputAsync(remote));
-        await cut.InvokeAsync(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Add").ClickAsync(new()));
+        await ClickButton(cut, "Add");
         cut.WaitForAssertion(() => Assert.Contains("Sync", cut.Markup));
     }
 }

@@ -1,6 +1,5 @@
 using Bunit;
 using LibGit2Sharp;
-using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using RackPeek.Domain.Git.UseCases;
 using RackPeek.Domain.Resources;
@@ -11,9 +10,6 @@ namespace RackPeek.Tests.Components;
 
 public class YamlPageTests : ComponentTestBase
 {
-    private Task ClickButton(IRenderedComponent<YamlFilePage> cut, string text) =>
-        cut.InvokeAsync(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == text).ClickAsync(new MouseEventArgs()));
-
     [Fact]
     public async Task A_fresh_start_commits_the_empty_inventory_and_the_page_opens_it_for_editing()
     {
