@@ -22,6 +22,7 @@ public partial class YamlImportPage : ComponentBase
 
     private ImportError? _error;
     private bool _isValid;
+    private int _diffRun;
 
     private async Task OnModeChanged(MergeMode mode)
     {
@@ -31,10 +32,12 @@ public partial class YamlImportPage : ComponentBase
 
     /// <summary>
     /// Runs as a dry run on every keystroke and mode change; all preview state is reset first so a
-    /// failed or empty input never leaves a stale diff or enables Apply.
+    /// failed or empty input never leaves a stale diff or enables Apply. A run that a later one
+    /// overtook drops its result, so the preview is always of the latest text and mode.
     /// </summary>
     private async Task ComputeDiff()
     {
+        var run = ++_diffRun;
         _error = null;
         _isValid = false;
 
@@ -57,6 +60,7 @@ public partial class YamlImportPage : ComponentBase
             };
 
             var result = await ImportUseCase.ExecuteAsync(request);
+            if (run != _diffRun) return;
 
             // The lists and dictionaries are replaced by the result's own instances, so later
             // Clear calls act on those.
@@ -69,7 +73,8 @@ public partial class YamlImportPage : ComponentBase
         }
         catch (Exception ex)
         {
-            _error = BuildError(ex, "YAML invalid");
+            if (run == _diffRun)
+                _error = BuildError(ex, "YAML invalid");
         }
     }
 

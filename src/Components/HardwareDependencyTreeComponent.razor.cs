@@ -123,9 +123,9 @@ public class HardwareDependencyTreeComponent : ComponentBase
                                     {
                                         __builder2.AddMarkupContent(44, "<span> - </span>\n                                                        ");
                                         __builder2.OpenElement(45, "a");
-                                        // The endpoint string is used as the href exactly as
-                                        // returned by NetworkString, with no scheme added.
-                                        __builder2.AddAttribute(46, "href", endpoint);
+                                        // An endpoint with no scheme ("host:4000") gets the one the
+                                        // service card's URL takes, so the browser opens the service.
+                                        __builder2.AddAttribute(46, "href", endpoint.Contains("://") ? endpoint : $"{(string.Equals(service.Network?.Protocol?.Trim(), "https", StringComparison.OrdinalIgnoreCase) ? "https" : "http")}://{endpoint}");
                                         __builder2.AddAttribute(47, "target", "_blank");
                                         __builder2.AddAttribute(48, "rel", "noopener noreferrer");
                                         __builder2.AddAttribute(49, "class", "underline hover:text-emerald-400");

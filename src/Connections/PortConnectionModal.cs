@@ -421,9 +421,10 @@ public class PortConnectionModal : ComponentBase
     private void SeedSinglePortA(PortReference port)
     {
         // The resource index is set before the group because its setter clears the group and port.
-        // FindIndex returns -1 when no listed resource has this name, and the setter then indexes
-        // the list with -1.
-        _resourceAIndex = HardwareWithPorts.FindIndex(r => ((Resource)r).Name == port.Resource);
+        // FindIndex returns -1 when no listed resource has this name (removed, renamed or without
+        // port groups); that side is then left unchosen.
+        var index = HardwareWithPorts.FindIndex(r => ((Resource)r).Name == port.Resource);
+        _resourceAIndex = index < 0 ? null : index;
         // The group must follow the resource so that it is looked up in the resource just chosen;
         // this setter in turn clears the port, so the port index comes last.
         _groupAIndex = port.PortGroup;
@@ -432,7 +433,8 @@ public class PortConnectionModal : ComponentBase
 
     private void SeedSinglePortB(PortReference port)
     {
-        _resourceBIndex = HardwareWithPorts.FindIndex(r => ((Resource)r).Name == port.Resource);
+        var index = HardwareWithPorts.FindIndex(r => ((Resource)r).Name == port.Resource);
+        _resourceBIndex = index < 0 ? null : index;
         _groupBIndex = port.PortGroup;
         _portBIndex = port.PortIndex;
     }

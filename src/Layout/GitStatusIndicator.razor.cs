@@ -126,8 +126,10 @@ namespace Shared.Rcl.Layout
 
         private async Task ToggleSyncAsync()
         {
+            _errorMessage = null;
             _isFetching = true;
             try { _syncStatus = await Task.Run(() => GitRepo.FetchAndGetSyncStatus()); }
+            catch (Exception ex) { _errorMessage = $"Sync error: {ex.Message}"; }
             finally { _isFetching = false; }
         }
 

@@ -31,6 +31,7 @@ namespace Shared.Rcl.Modals
         private string _search = string.Empty;
 
         private List<Hardware> _hardware = new();
+        private bool _wasOpen;
 
         private bool CanAccept =>
             !string.IsNullOrWhiteSpace(_model.Value);
@@ -180,10 +181,12 @@ namespace Shared.Rcl.Modals
             builder.CloseElement();
         }
 
-        // Reload list when opened
+        // Reload list when opened, not on each re-render while open, so input in progress stays
         protected override async Task OnParametersSetAsync()
         {
-            if (IsOpen)
+            var opening = IsOpen && !_wasOpen;
+            _wasOpen = IsOpen;
+            if (opening)
             {
                 _hardware = (await Repo.GetAllOfTypeAsync<Hardware>())
                     .OrderBy(h => h.Kind)

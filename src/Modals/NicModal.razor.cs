@@ -301,7 +301,7 @@ public class NicModal : ComponentBase
         [Required]
         public string? Type { get; set; }
 
-        [Range(1, 400)]
+        [Range(1.0, 400.0)]
         public double? Speed { get; set; }
 
         [Range(1, 128)]

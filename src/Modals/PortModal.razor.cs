@@ -303,7 +303,7 @@ public class PortModal : ComponentBase
         [Required]
         public string? Type { get; set; }
 
-        [Range(0, 400)]
+        [Range(0.0, 400.0)]
         public double? Speed { get; set; }
 
         [Range(1, 256)]

@@ -247,7 +247,7 @@ public class RamModal : ComponentBase
         /// <summary>
         /// Size is in GB from 0 to 1024 inclusive, and fractional values are allowed.
         /// </summary>
-        [Range(0, 1024)]
+        [Range(0.0, 1024.0)]
         public double? Size { get; set; }
 
         /// <summary>

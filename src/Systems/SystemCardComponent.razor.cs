@@ -114,6 +114,7 @@ public partial class SystemCardComponent
             _edit = SystemEditModel.From(System);
 
         await RefreshParentKinds();
+        await ResolveEffectiveIp();
     }
 
     private async Task HandleParentDeleted(string name)
@@ -157,6 +158,7 @@ public partial class SystemCardComponent
             _edit = SystemEditModel.From(System);
 
         await RefreshParentKinds();
+        await ResolveEffectiveIp();
     }
 
 

@@ -64,9 +64,9 @@ namespace Shared.Rcl.Systems
                             {
                                 __builder2.AddMarkupContent(16, "<span> - </span>\n                                        ");
                                 __builder2.OpenElement(17, "a");
-                                // The endpoint string is used as the href exactly as it stands,
-                                // not escaped.
-                                __builder2.AddAttribute(18, "href", endpoint);
+                                // The endpoint is not escaped; one with no scheme ("host:4000") gets
+                                // the one the service card's URL takes, so the browser opens the service.
+                                __builder2.AddAttribute(18, "href", endpoint.Contains("://") ? endpoint : $"{(string.Equals(service.Network?.Protocol?.Trim(), "https", global::System.StringComparison.OrdinalIgnoreCase) ? "https" : "http")}://{endpoint}");
                                 // Opens in a new tab; "noopener noreferrer" keeps the opened page
                                 // from reaching this window or seeing the referrer.
                                 __builder2.AddAttribute(19, "target", "_blank");

@@ -100,6 +100,18 @@ public class CardTests : ComponentTestBase
         Assert.True((await Get<Firewall>("fw")).Managed);
     }
 
+    [Fact]
+    public void Hardware_and_system_pages_link_a_service_endpoint_with_a_scheme()
+    {
+        Add(new Server { Name = "srv" }, new SystemResource { Name = "vm1", RunsOn = ["srv"] },
+            new Service { Name = "nas", RunsOn = ["vm1"], Network = new Network { Ip = "nas.lan", Port = 4000 } });
+
+        var hardware = Render<HardwareDetailsPage>(p => p.Add(x => x.HardwareName, "srv"));
+        hardware.WaitForAssertion(() => Assert.Equal("http://nas.lan:4000", hardware.Find("a[target=_blank]").GetAttribute("href")));
+        var system = Render<SystemsDetailsPage>(p => p.Add(x => x.SystemName, "vm1"));
+        system.WaitForAssertion(() => Assert.Equal("http://nas.lan:4000", system.Find("a[target=_blank]").GetAttribute("href")));
+    }
+
     private static async Task AddPortGroup<TComponent>(IRenderedComponent<TComponent> cut, string baseId) where TComponent : IComponent
     {
         await Click(cut, $"{baseId}-add");

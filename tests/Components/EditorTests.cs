@@ -137,6 +137,19 @@ public class EditorTests : ComponentTestBase
     }
 
     [Fact]
+    public async Task Connection_dialog_opens_on_a_link_to_a_resource_that_is_gone()
+    {
+        var seed = new PortReference { Resource = "srv", PortGroup = 0, PortIndex = 0 };
+        await Store.ReplaceAllAsync([new Server { Name = "srv", Ports = [new Port { Type = "rj45", Speed = 1, Count = 2 }] }],
+            [new Connection { A = seed, B = new PortReference { Resource = "ghost", PortGroup = 0, PortIndex = 0 } }]);
+
+        var cut = Render<PortConnectionModal>(p => p.Add(x => x.IsOpen, true).Add(x => x.SeedPort, seed));
+
+        Assert.Equal("0", cut.Find("[data-testid=connection-modal-group-a]").GetAttribute("value"));
+        Assert.Empty(cut.FindAll("[data-testid=connection-modal-group-b]"));
+    }
+
+    [Fact]
     public async Task Hardware_selection_and_nic_dialogs_submit()
     {
         Add(new Server { Name = "srv" }, new Router { Name = "rt" });

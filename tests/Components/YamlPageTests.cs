@@ -47,5 +47,6 @@ public class YamlPageTests : ComponentTestBase
         await Click(cut, "yaml-file-delete");
         await Click(cut, "File-confirm-modal-confirm");
         Assert.Empty(await Store.GetAllOfTypeAsync<Resource>());
+        Assert.Empty(cut.Find("pre").TextContent.Trim());
     }
 }
