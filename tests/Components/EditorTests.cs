@@ -97,19 +97,7 @@ public class EditorTests : ComponentTestBase
     {
         Add(new Server { Name = "srv", Ports = [new Port { Type = "rj45", Speed = 1, Count = 2 }] },
             new Switch { Name = "sw", Ports = [new Port { Type = "sfp+", Speed = 10, Count = 4 }] });
-        var closed = false;
-        var cut = Render<PortConnectionModal>(p => p
-            .Add(x => x.IsOpen, true)
-            .Add(x => x.IsOpenChanged, open => closed = !open)
-            .Add(x => x.SeedPort, new PortReference { Resource = "srv", PortGroup = 0, PortIndex = 1 }));
-
-        await Change(cut, "connection-modal-resource-b", "1");
-        await Change(cut, "connection-modal-group-b", "0");
-        await Change(cut, "connection-modal-port-b", "3");
-        await Change(cut, "connection-modal-label", "  uplink ");
-        await Click(cut, "connection-modal-submit");
-
-        cut.WaitForAssertion(() => Assert.True(closed));
+        await LinkSeededPortTo("1", "3", "  uplink ");
         var link = Assert.Single(await Store.GetConnectionsAsync());
         Assert.Equal(("srv", 0, 1), (link.A.Resource, link.A.PortGroup, link.A.PortIndex));
         Assert.Equal(("sw", 0, 3), (link.B.Resource, link.B.PortGroup, link.B.PortIndex));
@@ -120,20 +108,30 @@ public class EditorTests : ComponentTestBase
     public async Task Connection_dialog_stores_a_port_linked_to_itself()
     {
         Add(new Server { Name = "srv", Ports = [new Port { Type = "rj45", Speed = 1, Count = 2 }] });
+        await LinkSeededPortTo("0", "1", null);
+        var link = Assert.Single(await Store.GetConnectionsAsync());
+        Assert.True(link.A.SamePort(link.B));
+    }
+
+    /// <summary>
+    /// Opens the dialog seeded at srv's port 1, picks side B's resource (by list position) and
+    /// port in its first group, types the label if one is given, submits and waits for it to close.
+    /// </summary>
+    private async Task LinkSeededPortTo(string resourceB, string portB, string? label)
+    {
         var closed = false;
         var cut = Render<PortConnectionModal>(p => p
             .Add(x => x.IsOpen, true)
             .Add(x => x.IsOpenChanged, open => closed = !open)
             .Add(x => x.SeedPort, new PortReference { Resource = "srv", PortGroup = 0, PortIndex = 1 }));
 
-        await Change(cut, "connection-modal-resource-b", "0");
+        await Change(cut, "connection-modal-resource-b", resourceB);
         await Change(cut, "connection-modal-group-b", "0");
-        await Change(cut, "connection-modal-port-b", "1");
+        await Change(cut, "connection-modal-port-b", portB);
+        if (label is not null) await Change(cut, "connection-modal-label", label);
         await Click(cut, "connection-modal-submit");
 
         cut.WaitForAssertion(() => Assert.True(closed));
-        var link = Assert.Single(await Store.GetConnectionsAsync());
-        Assert.True(link.A.SamePort(link.B));
     }
 
     [Fact]
