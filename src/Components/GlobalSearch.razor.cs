@@ -36,12 +36,12 @@ public class GlobalSearch : ComponentBase
         __builder.AddAttribute(5, "placeholder", "Search resources…");
         __builder.AddAttribute(6, "autocomplete", "off");
         __builder.AddAttribute(7, "class", "bg-zinc-800 text-zinc-200 placeholder-zinc-500\n                  border border-zinc-700 rounded\n                  px-3 py-1 text-sm w-72\n                  focus:outline-none focus:border-emerald-400");
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(8, "onkeydown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>((object)this, new System.Action<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(this.OnKeyDown)));
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.FocusEventArgs>(9, "onfocusout", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.FocusEventArgs>((object)this, new System.Func<System.Threading.Tasks.Task>(this.OnFocusOut)));
+        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(8, "onkeydown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(this, new System.Action<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(this.OnKeyDown)));
+        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.FocusEventArgs>(9, "onfocusout", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.FocusEventArgs>(this, new System.Func<System.Threading.Tasks.Task>(this.OnFocusOut)));
         __builder.AddAttribute(10, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(this._query, null));
         // The search runs on every input event, so each keystroke reloads all resources and
         // recomputes the results before the next render.
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(11, "oninput", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object)this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredBindSetter<string>(new System.Func<string, System.Threading.Tasks.Task>(__value => {
+        __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(11, "oninput", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredBindSetter<string>(new System.Func<string, System.Threading.Tasks.Task>(__value => {
             _query = __value;
             return Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.InvokeAsynchronousDelegate(
                 new Func<Task>(RunSearchAsync));
@@ -70,7 +70,7 @@ public class GlobalSearch : ComponentBase
                     // Kind and Name are lower-cased with spaces turned into hyphens. For example,
                     // Kind "System" and Name "My Box" give "global-search-result-system-my-box".
                     __builder.AddAttribute(18, "data-testid", $"global-search-result-{Sanitize(r.Kind)}-{Sanitize(r.Name)}");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(19, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action(() => { OnResultSelected(r); } )));
+                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(19, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Action(() => { OnResultSelected(r); } )));
                     __builder.AddAttribute(20, "class", $"w-full text-left block px-3 py-2 text-zinc-200 border-b border-zinc-800 last:border-b-0 cursor-pointer {rowClass}");
                     __builder.OpenElement(21, "div");
                     __builder.AddAttribute(22, "class", "font-medium text-emerald-400");

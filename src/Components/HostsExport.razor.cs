@@ -35,7 +35,7 @@ public class HostsExport : ComponentBase
         __builder.OpenElement(6, "button");
         __builder.AddAttribute(7, "class", "text-sm bg-emerald-600 hover:bg-emerald-500 px-3 py-1 rounded text-white transition");
         __builder.AddAttribute(8, "data-testid", "generate-hosts-button");
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(9, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Func<System.Threading.Tasks.Task>(this.GenerateExport)));
+        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(9, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Func<System.Threading.Tasks.Task>(this.GenerateExport)));
         __builder.AddMarkupContent(10, "\n            Generate\n        ");
         __builder.CloseElement();
         __builder.CloseElement();
@@ -51,7 +51,7 @@ public class HostsExport : ComponentBase
         __builder.AddAttribute(20, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(_includeTagsRaw, null));
         // The tag and suffix inputs bind on change, not on input, so a value is only committed
         // when the field loses focus or Enter is pressed.
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(21, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object)this, new System.Action<string>(__value => { _includeTagsRaw = __value; }), this._includeTagsRaw));
+        __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(21, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, this, new System.Action<string>(__value => { _includeTagsRaw = __value; }), this._includeTagsRaw));
         __builder.SetUpdatesAttributeName("value");
         __builder.CloseElement();
         __builder.AddMarkupContent(22, "\n            ");
@@ -65,7 +65,7 @@ public class HostsExport : ComponentBase
         __builder.AddAttribute(29, "placeholder", "home.local");
         __builder.AddAttribute(30, "data-testid", "hosts-domain-suffix-input");
         __builder.AddAttribute(31, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(_domainSuffix, null));
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(32, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object)this, new System.Action<string>(__value => { _domainSuffix = __value; }), this._domainSuffix));
+        __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(32, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, this, new System.Action<string>(__value => { _domainSuffix = __value; }), this._domainSuffix));
         __builder.SetUpdatesAttributeName("value");
         __builder.CloseElement();
         __builder.AddMarkupContent(33, "\n            ");
@@ -79,7 +79,7 @@ public class HostsExport : ComponentBase
         __builder.AddAttribute(40, "class", "accent-emerald-600");
         __builder.AddAttribute(41, "data-testid", "hosts-include-localhost-checkbox");
         __builder.AddAttribute(42, "checked", Microsoft.AspNetCore.Components.BindConverter.FormatValue(_includeLocalhost, null));
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(43, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, (object)this, new System.Action<bool>(__value => { _includeLocalhost = __value; }), this._includeLocalhost));
+        __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(43, "onchange", Microsoft.AspNetCore.Components.EventCallbackFactoryBinderExtensions.CreateBinder(Microsoft.AspNetCore.Components.EventCallback.Factory, this, new System.Action<bool>(__value => { _includeLocalhost = __value; }), this._includeLocalhost));
         __builder.SetUpdatesAttributeName("checked");
         __builder.CloseElement();
         __builder.AddMarkupContent(44, "\n            ");

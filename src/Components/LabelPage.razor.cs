@@ -77,14 +77,12 @@ public class LabelPage : ComponentBase
 
         // Sorting by value breaks ties on name; sorting by kind has no tie-breaker, so items of
         // the same kind keep the repository order.
-        IOrderedEnumerable<(Resource Resource, string Value)> ordered = _sortBy switch
+        query = _sortBy switch
         {
             "Value" => query.OrderBy(r => GetSortKey(r.Value)).ThenBy(r => r.Resource.Name),
             "Kind" => query.OrderBy(r => r.Resource.Kind),
             _ => query.OrderBy(r => r.Resource.Name)
         };
-
-        query = ordered;
 
         // Reversing the whole ordered sequence also reverses the tie-breaker, so descending by
         // value lists equal values with names Z to A.

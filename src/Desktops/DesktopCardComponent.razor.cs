@@ -100,8 +100,7 @@ public partial class DesktopCardComponent : ComponentBase
 
         // Reload the desktop after the write so the list and the stored indices match what the
         // repository now holds.
-        var result = await GetByNameUseCase.ExecuteAsync(Desktop.Name);
-        Desktop = result;
+        Desktop = await GetByNameUseCase.ExecuteAsync(Desktop.Name);
     }
 
     private async Task HandleCpuDelete(Cpu cpu)
@@ -163,10 +162,7 @@ public partial class DesktopCardComponent : ComponentBase
             );
         }
 
-        var result =
-            await GetByNameUseCase.ExecuteAsync(Desktop.Name);
-
-        Desktop = result;
+        Desktop = await GetByNameUseCase.ExecuteAsync(Desktop.Name);
         // Ask for a re-render after the reassignment so the drive list shows the reloaded desktop.
         StateHasChanged();
     }
@@ -233,10 +229,7 @@ public partial class DesktopCardComponent : ComponentBase
             );
         }
 
-        var result =
-            await GetByNameUseCase.ExecuteAsync(Desktop.Name);
-
-        Desktop = result;
+        Desktop = await GetByNameUseCase.ExecuteAsync(Desktop.Name);
     }
 
     private async Task HandleGpuDelete(Gpu gpu)
@@ -265,7 +258,7 @@ public partial class DesktopCardComponent : ComponentBase
         _confirmDeleteOpen = true;
     }
 
-    private async Task DeleteServer()
+    private async Task DeleteDesktop()
     {
         _confirmDeleteOpen = false;
         // Delete first, then tell the parent, so the parent can drop the card only after the

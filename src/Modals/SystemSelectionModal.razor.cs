@@ -57,7 +57,7 @@ namespace Shared.Rcl.Modals
 
                 // Body
                 __builder.OpenComponent<EditForm>(16);
-                __builder.AddComponentParameter(17, "Model", (object)_model);
+                __builder.AddComponentParameter(17, "Model", _model);
                 __builder.AddComponentParameter(18, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleAccept));
                 __builder.AddComponentParameter(19, "ChildContent", (RenderFragment<EditContext>)(context => form =>
                 {

@@ -42,8 +42,7 @@ public partial class SystemsDetailsPage
         // The tree is only requested when the lookup returned a system with a non-empty name.
         if (!string.IsNullOrEmpty(_system?.Name))
         {
-            var tree = await GetSystemServiceTreeUseCase.ExecuteAsync(_system?.Name!);
-            _tree = tree;
+            _tree = await GetSystemServiceTreeUseCase.ExecuteAsync(_system?.Name!);
         }
 
         // Not reached if either await throws, so the page would stay on "loading".
@@ -69,18 +68,18 @@ public partial class SystemsDetailsPage
     /// The argument is the name of the service just created; it is escaped so it stays one path
     /// segment.
     /// </summary>
-    private Task NavigateToNewResource(string serverName)
+    private Task NavigateToNewResource(string serviceName)
     {
-        Nav.NavigateTo($"resources/services/{Uri.EscapeDataString(serverName)}");
+        Nav.NavigateTo($"resources/services/{Uri.EscapeDataString(serviceName)}");
         return Task.CompletedTask;
     }
     
     /// <summary>
     /// Same as above, for a newly created system.
     /// </summary>
-    private Task NavigateToNewSystemResource(string serverName)
+    private Task NavigateToNewSystemResource(string systemName)
     {
-        Nav.NavigateTo($"resources/systems/{Uri.EscapeDataString(serverName)}");
+        Nav.NavigateTo($"resources/systems/{Uri.EscapeDataString(systemName)}");
         return Task.CompletedTask;
     }
 }
