@@ -244,10 +244,10 @@ public partial class YamlFileComponent : ComponentBase
     {
         if (string.IsNullOrEmpty(message)) return string.Empty;
 
-        var break_ = message.IndexOf('\n');
+        var newlineIndex = message.IndexOf('\n');
 
-        return break_ >= 0
-            ? message[..break_].Trim()
+        return newlineIndex >= 0
+            ? message[..newlineIndex].Trim()
             : message.Trim();
     }
 

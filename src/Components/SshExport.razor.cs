@@ -51,7 +51,7 @@ public class SshExport : ComponentBase
             // Blank user or identity file is sent as null, not as an empty string, so the use case
             // can tell "no default" apart from a value. The port is always sent, including 0 or a
             // negative number typed into the field.
-            var useCase = new SshExportOptions
+            var options = new SshExportOptions
             {
                 IncludeTags = includeTags,
                 DefaultUser = string.IsNullOrWhiteSpace(_defaultUser) ? null : _defaultUser,
@@ -62,7 +62,7 @@ public class SshExport : ComponentBase
                         : _defaultIdentityFile
             };
 
-            var result = await SshUseCase.ExecuteAsync(useCase);
+            var result = await SshUseCase.ExecuteAsync(options);
 
             // The null result is shown as a warning, not left as an empty output with no
             // explanation.

@@ -256,7 +256,7 @@ public class HardwareDetailsPage : ComponentBase
         _connectionModalOpen = true;
     }
 
-    private Task DeleteCallback(string obj)
+    private Task DeleteCallback(string name)
     {
         // This goes to the hardware tree rather than back to a list, because the deleted item may
         // be of any kind.

@@ -349,7 +349,7 @@ public class LaptopCardComponent : ComponentBase
         builder.AddComponentParameter(189, "ConfirmText", "Delete");
         builder.AddComponentParameter(190, "ConfirmClass", "bg-red-600 hover:bg-red-500");
         // Confirming the dialog runs the delete use case for this laptop.
-        builder.AddComponentParameter(191, "OnConfirm", EventCallback.Factory.Create(this, DeleteServer));
+        builder.AddComponentParameter(191, "OnConfirm", EventCallback.Factory.Create(this, DeleteLaptop));
         builder.AddComponentParameter(192, "TestIdPrefix", "Laptop");
         builder.AddAttribute(193, "ChildContent", (RenderFragment)(content =>
         {
@@ -548,7 +548,7 @@ public class LaptopCardComponent : ComponentBase
         _confirmDeleteOpen = true;
     }
 
-    private async Task DeleteServer()
+    private async Task DeleteLaptop()
     {
         _confirmDeleteOpen = false;
         // The name is read again after the await. Nothing reassigns Laptop here, so the parent

@@ -124,7 +124,7 @@ namespace Shared.Rcl.Layout
             finally { _isCommitting = false; }
         }
 
-        private async Task ToggleSyncAsync()
+        private async Task FetchSyncStatusAsync()
         {
             _errorMessage = null;
             _isFetching = true;

@@ -29,9 +29,9 @@ public partial class ServerCardComponent
     [Inject] private IRemoveGpuUseCase<Server> RemoveGpuUseCase { get; set; }
     [Inject] private IUpdateGpuUseCase<Server> UpdateGpuUseCase { get; set; }
     [Inject] private IAddGpuUseCase<Server> AddGpuUseCase { get; set; }
-    [Inject] private IRemovePortUseCase<Server> RemoveNicUseCase { get; set; }
-    [Inject] private IUpdatePortUseCase<Server> UpdateNicUseCase { get; set; }
-    [Inject] private IAddPortUseCase<Server> AddNicUseCase { get; set; }
+    [Inject] private IRemovePortUseCase<Server> RemovePortUseCase { get; set; }
+    [Inject] private IUpdatePortUseCase<Server> UpdatePortUseCase { get; set; }
+    [Inject] private IAddPortUseCase<Server> AddPortUseCase { get; set; }
 
     private bool _driveModalOpen;
     [Inject] private IRemoveDriveUseCase<Server> RemoveDriveUseCase { get; set; }

@@ -282,8 +282,8 @@ public class SwitchCardComponent : ComponentBase
         builder.AddComponentParameter(119, "Title", "Delete switch");
         builder.AddComponentParameter(120, "ConfirmText", "Delete");
         builder.AddComponentParameter(121, "ConfirmClass", "bg-red-600 hover:bg-red-500");
-        // OnConfirm runs DeleteServer, which removes the switch by name and then tells the parent.
-        builder.AddComponentParameter(122, "OnConfirm", EventCallback.Factory.Create(this, DeleteServer));
+        // OnConfirm runs DeleteSwitch, which removes the switch by name and then tells the parent.
+        builder.AddComponentParameter(122, "OnConfirm", EventCallback.Factory.Create(this, DeleteSwitch));
         builder.AddComponentParameter(123, "TestIdPrefix", "Switch");
         builder.AddComponentParameter(124, "ChildContent", (RenderFragment)(content =>
         {
@@ -367,7 +367,7 @@ public class SwitchCardComponent : ComponentBase
     /// Closes the modal first so it stays closed whatever the delete does. The name passed to
     /// OnDeleted is the one just deleted, read before any later parameter change.
     /// </summary>
-    private async Task DeleteServer()
+    private async Task DeleteSwitch()
     {
         _confirmDeleteOpen = false;
         await DeleteUseCase.ExecuteAsync(Switch.Name);

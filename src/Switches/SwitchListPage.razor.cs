@@ -23,12 +23,12 @@ public class SwitchListPage : ComponentBase
         builder.AddComponentParameter(2, "TestId", "switches");
         builder.AddComponentParameter(3, "OnCreated", EventCallback.Factory.Create<string>(this, NavigateToNewResource));
         // One card per switch, each wired to Reload on delete.
-        builder.AddComponentParameter(4, "ItemTemplate", (RenderFragment<Switch>)(switchItem => item =>
+        builder.AddComponentParameter(4, "ItemTemplate", (RenderFragment<Switch>)(switchItem => itemBuilder =>
         {
-            item.OpenComponent<SwitchCardComponent>(5);
-            item.AddComponentParameter(6, "Switch", switchItem);
-            item.AddComponentParameter(7, "OnDeleted", EventCallback.Factory.Create<string>(this, Reload));
-            item.CloseComponent();
+            itemBuilder.OpenComponent<SwitchCardComponent>(5);
+            itemBuilder.AddComponentParameter(6, "Switch", switchItem);
+            itemBuilder.AddComponentParameter(7, "OnDeleted", EventCallback.Factory.Create<string>(this, Reload));
+            itemBuilder.CloseComponent();
         }));
         builder.CloseComponent();
     }

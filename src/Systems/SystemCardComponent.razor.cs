@@ -235,7 +235,7 @@ public partial class SystemCardComponent
         _confirmDeleteOpen = true;
     }
 
-    private async Task DeleteServer()
+    private async Task DeleteSystem()
     {
         _confirmDeleteOpen = false;
 
